@@ -9,7 +9,7 @@ namespace WELRODOR.Utils
     {
         /// <summary>
         /// Null arguments throw on Trim or RemoveTextBefore. For example, " Ann ", "Lee",
-        /// "DOM\\alee" gives "Ann, Lee (alee)", with the first name placed first.
+        /// "DOM\\alee" gives "Lee, Ann (alee)", with the last name placed first.
         /// </summary>
         public static string Create(string firstName, string lastName, string logonName)
         {
@@ -27,7 +27,7 @@ namespace WELRODOR.Utils
                 }
                 else
                 {
-                    fullName = string.Format("{0}, {1}", firstName, lastName);
+                    fullName = string.Format("{0}, {1}", lastName, firstName);
                 }
             }
             else
