@@ -6,13 +6,10 @@ using System.Linq;
 using Dapper;
 using System.Web;
 
-using WELRODOR.Model;
-using WELRODOR.VQA.Model;
 using Veldabex.Core;
 using Veldabex.Core.Enums;
 using Veldabex.DataAccess;
 using WELRODOR.Utils;
-using WELRODOR.BusinessLayer;
 
 namespace Veldabex.BizObjects
 {

@@ -7,27 +7,12 @@ using System.Dynamic;
 using System.Linq;
 using Dapper;
 using WELRODOR.Utils;
-using Veldabex.ActiveDirectory.ClientLicenses;
 using Veldabex.BizObjects.DataAccess;
-using Veldabex.BizObjects.Extensions;
 using Veldabex.BizObjects.Linker;
-using Veldabex.BizObjects.ListSetting;
-using Veldabex.BookingSystem;
-using Veldabex.BookingSystem.Data.BusinessObjects;
-using Veldabex.BookingSystem.ParticipantGroups;
 using Veldabex.Core.Enums;
-using Veldabex.Core.Interfaces.Items;
 using Veldabex.DataAccess;
 using Veldabex.I18n;
-using Veldabex.LMS.Exceptions;
-using Veldabex.PerformanceMeasuring;
-using Veldabex.Web.UI;
 using Veldabex.Web.ViewModel.ListEntries;
-using WF.StdLib;
-using Veldabex.Core.Extensions;
-using Status = Veldabex.Core.Enums.Status;
-using Veldabex.BizObjects.TrainingCatalog;
-using Veldabex.Web.UI.Converters;
 
 #endregion
 

@@ -5,17 +5,10 @@ using System.Linq;
 using Dapper;
 using System.Web;
 using WELRODOR.Utils;
-using Veldabex.BizObjects.Properties;
-using Veldabex.BizObjects.Resources;
 using Veldabex.Core.Enums;
 using Veldabex.DataAccess;
-using Veldabex.Extensions;
 using Veldabex.Web.ViewModel;
-using Veldabex.Web.ViewModel.Editors;
-using Veldabex.Web.ViewModel.Editors.Forms;
-using Veldabex.Web.ViewModel.Editors.Media;
 using Veldabex.Web.ViewModel.ListEntries;
-using static Veldabex.Utility.BrowserLocalization.BLValues;
 
 namespace Veldabex.BizObjects
 {

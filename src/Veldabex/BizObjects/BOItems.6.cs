@@ -7,16 +7,10 @@ using Dapper;
 using Veldabex.Core.Enums;
 using System.Web;
 using Veldabex.BizObjects.DataAccess;
-using Veldabex.Business.BizObjects;
-using Veldabex.Business.BizObjects.DataAccess;
 using Veldabex.BizObjects.Linker;
-using Veldabex.Core.Extensions;
 using Veldabex.Web.ViewModel;
 using Veldabex.Web.ViewModel.Enums;
-using Veldabex.Web.ViewModel.Filters;
 using Veldabex.Web.ViewModel.ListEntries;
-using Veldabex.BizObjects.Extensions;
-using Veldabex.Business.BizObjects.Helpers;
 using Veldabex.DataAccess;
 
 namespace Veldabex.BizObjects

@@ -6,16 +6,11 @@ using System.Data.SqlClient;
 using Dapper;
 using Newtonsoft.Json;
 using Veldabex.BizObjects.DataAccess;
-using Veldabex.BizObjects.Prod.Interfaces;
 using Veldabex.Core.DTO;
 using Veldabex.Core.Enums;
 using Veldabex.DataAccess;
-using Veldabex.DataAccess.Common;
-using Veldabex.Resources;
 using log4net;
 using Veldabex.Core;
-using Veldabex.Core.Engine.Certifications;
-using Veldabex.Core.MassOperations.Certification;
 using Veldabex.Core.Notifications;
 using static Dapper.SqlMapper;
 
@@ -23,6 +18,8 @@ namespace Veldabex.BizObjects
 {
     public sealed partial class BOItems : IItemData
     {
+        private static readonly ILog log = LogManager.GetLogger(typeof(BOItems));
+
         # region CreateTempVersion
 
         /// <summary>
@@ -585,9 +582,8 @@ namespace Veldabex.BizObjects
             using (var conn = new SqlConnection(Database.SqlConnString))
             {
                 conn.Open();
-                // Query<Guid>.FirstOrDefault gives Guid.Empty, not null, when the procedure
-                // returns no row. Callers therefore get a value even for a missing item.
-                return conn.Query<Guid>("sp_GetItemMandator", p, commandTimeout: Database.CommandTimeout, commandType: CommandType.StoredProcedure).FirstOrDefault();
+                // Query<Guid?>.FirstOrDefault gives null when the procedure returns no row.
+                return conn.Query<Guid?>("sp_GetItemMandator", p, commandTimeout: Database.CommandTimeout, commandType: CommandType.StoredProcedure).FirstOrDefault();
             }
         }
 

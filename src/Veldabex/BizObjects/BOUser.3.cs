@@ -10,19 +10,11 @@ using Veldabex.BizObjects.DataAccess;
 using Veldabex.BizObjects.Import;
 using Veldabex.BizObjects.Model.AdminTool;
 using Veldabex.Common.Utilities;
-using Veldabex.Core.BizObjects;
 using Veldabex.Core.Enums;
 using Veldabex.Core.Localization;
-using Veldabex.Core.Web;
-using Veldabex.Core.Web.Security;
 using Veldabex.DataAccess;
 using Veldabex.Utilities;
-using WELRODOR.BizObjects;
 using WELRODOR.Utils;
-using WELRODOR.Utils.JwtTokenAuthentication;
-using WELRODOR.Utils.Models;
-using Veldabex.BizObjects.Model;
-using WELRODOR.Utils.Models.UserManagement;
 
 namespace Veldabex.BizObjects {
     /// <summary>

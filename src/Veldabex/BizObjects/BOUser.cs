@@ -1,15 +1,11 @@
-using ABCpdf;
 using Microsoft.CSharp.RuntimeBinder;
-using SD.LLBLGen.Pro.ORMSupportClasses;
 using Veldabex.BizObjects.DataAccess;
-using Veldabex.BizObjects.HelperClasses;
 using Veldabex.Core;
 using Veldabex.Core.API;
 using Veldabex.Core.Enums;
 using Veldabex.Core.Security.Roles;
 using Veldabex.Core.Utils;
 using Veldabex.DataAccess;
-using Veldabex.DataAccess.Dapper;
 using Veldabex.RuntimeManagement;
 using Dapper;
 using log4net;
@@ -29,12 +25,8 @@ using Veldabex.BizObjects.Model.AdminTool;
 using WELRODOR.Utils;
 using WBT.Security;
 using System.Net;
-using Veldabex.BizObjects.DataAccessSP.Users;
 using System.Net.Http;
-using Microsoft.Extensions.Configuration;
 using System.Net.Mail;
-using Microsoft.Graph;
-using Microsoft.Owin.Security.OpenIdConnect;
 using System.Security;
 using System.Security.Policy;
 
@@ -49,7 +41,23 @@ namespace Veldabex.BizObjects
         private static readonly IEqualityComparer<UserModel> UserViewComparerInstance = new UserModelEqualityComparer();
         private static readonly IEqualityComparer<BOUser.ContactData> ContactDataComparerInstance = new ContactDataEqualityComparer();
         private static readonly IEqualityComparer<BOUser.GDV.UserAttributes> UserAttributesComparerInstance = new UserAttributesEqualityComparer();
+        private static readonly Regex _trailingNumber = new Regex(@"\d+$", RegexOptions.Compiled);
         #endregion
+
+        /// <summary>
+        /// Compares users by all their data.
+        /// </summary>
+        public static IEqualityComparer<UserModel> UserViewComparer => UserViewComparerInstance;
+
+        /// <summary>
+        /// Compares contacts by all their data.
+        /// </summary>
+        public static IEqualityComparer<BOUser.ContactData> ContactDataComparer => ContactDataComparerInstance;
+
+        /// <summary>
+        /// Compares GDV user attributes by all their data.
+        /// </summary>
+        public static IEqualityComparer<BOUser.GDV.UserAttributes> UserAttributesComparer => UserAttributesComparerInstance;
 
         #region GDV related Methods
         public static DataRow Select(int userId)
@@ -580,6 +588,27 @@ namespace Veldabex.BizObjects
         public static string GetUserName(int userID, Guid mandator_id)
         {
             return StringWithUserName("{0}", userID, mandator_id);
+        }
+
+        /// <summary>
+        /// Puts the full name of the mandator's user into format as {0}; an unknown user gives an
+        /// empty name.
+        /// </summary>
+        public static string StringWithUserName(string format, int userId, Guid mandatorId)
+        {
+            var user = AppUser.Get(userId);
+            return string.Format(format, user != null && user.MandantId == mandatorId ? user.Name : string.Empty);
+        }
+
+        /// <summary>
+        /// Stores a user's extended properties by name, replacing earlier values, on the
+        /// caller's connection.
+        /// </summary>
+        private static void SaveExtendedUserProperty(int userId, Dictionary<string, string> properties, Guid mandatorId, IDbConnection connection)
+        {
+            connection.Execute("DELETE FROM tblUserExtendedProperties WHERE user_id = @userId AND mandator_id = @mandatorId AND name = @name; " +
+                "INSERT INTO tblUserExtendedProperties (user_id, mandator_id, name, value) VALUES (@userId, @mandatorId, @name, @value)",
+                properties.Select(p => new { userId, mandatorId, name = p.Key, value = p.Value }), commandTimeout: Database.CommandTimeout);
         }
 
         /// <summary>

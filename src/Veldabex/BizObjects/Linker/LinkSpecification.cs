@@ -1,0 +1,28 @@
+using System;
+using System.Collections.Generic;
+using Veldabex.Core.Enums;
+
+namespace Veldabex.BizObjects.Linker
+{
+    /// <summary>
+    /// What a link points to, and which kinds of link are wanted.
+    /// </summary>
+    public class LinkSpecification
+    {
+        public LinkSpecification()
+        {
+        }
+
+        /// <summary>
+        /// A specification that allows the given link kinds, the first being preferred.
+        /// </summary>
+        public LinkSpecification(params ItemLinkType[] allowedLinkTypes)
+        {
+            LinkType = allowedLinkTypes[0];
+        }
+
+        public Guid LinkedObjectId { get; set; }
+        public LinkedObjectType LinkedObjectType { get; set; }
+        public ItemLinkType LinkType { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Veldabex.Core.Enums
+{
+    /// <summary>
+    /// The certification kinds of an item.
+    /// </summary>
+    public enum CertificationType
+    {
+        NoCertification = 0
+    }
+}
