@@ -30,3 +30,41 @@ CREATE TABLE tblUsers (
     mandator_id uuid NOT NULL REFERENCES tblMandators (ID),
     deleted timestamp NULL
 );
+
+CREATE TABLE tblItems (
+    id uuid PRIMARY KEY,
+    title varchar(400) NOT NULL,
+    titleForLearners varchar(400) NULL,
+    deleted timestamp NULL
+);
+
+CREATE TABLE tblThemes (
+    id uuid PRIMARY KEY REFERENCES tblItems (id),
+    mandator_id uuid NOT NULL REFERENCES tblMandators (ID),
+    importPath varchar(400) NOT NULL,
+    importedDate timestamp NOT NULL,
+    manifestIdentifier varchar(400) NULL,
+    href varchar(400) NULL,
+    trackableHandling int NULL
+);
+
+CREATE TABLE tblDocuments (
+    id uuid PRIMARY KEY REFERENCES tblItems (id),
+    mandator_id uuid NOT NULL REFERENCES tblMandators (ID),
+    href varchar(400) NOT NULL,
+    folderName varchar(400) NOT NULL,
+    weight int NULL,
+    version int NOT NULL DEFAULT 0,
+    importedDate timestamp NULL,
+    importedBy_user_id int NULL
+);
+
+CREATE TABLE tblItemContents (
+    item_id uuid NOT NULL REFERENCES tblItems (id),
+    mandator_id uuid NOT NULL REFERENCES tblMandators (ID),
+    version int NOT NULL,
+    folder varchar(800) NOT NULL,
+    created timestamp NOT NULL,
+    createdBy_user_id int NOT NULL,
+    PRIMARY KEY (item_id, version)
+);

@@ -4,6 +4,8 @@ using log4net;
 using log4net.Config;
 using Veldabex.Tools.WBTImporterLibrary;
 
+[assembly: XmlConfigurator]
+
 namespace Veldabex.Tools.WBTImporter
 {
     internal class WBTImporter
