@@ -1,5 +1,6 @@
--- Stand-in for the product's SQL Server database: the tables and columns that the jobs which
--- run here read and write, for PostgreSQL. stubs/setup-db.sh creates the database from it.
+-- Stand-in for the product's SQL Server database: PostgreSQL stands in for it for the tests and
+-- the start command, with the tables and columns that the importer and the tested business
+-- objects read and write. stubs/setup-db.sh creates the database from it.
 
 CREATE TABLE tblMandators (
     ID uuid PRIMARY KEY,

@@ -187,17 +187,24 @@ namespace Tests
         }
 
         [Fact]
-        public void MissingManifestIsAnErrorButOnlyAWarningWhenQuiet()
+        public void MissingManifestOrDocumentIsAnErrorButOnlyAWarningWhenQuiet()
         {
-            AddTheme(AddMandatorWithAdmin("Missing " + Guid.NewGuid()), "Lost", "lost", null);
+            var mandatorId = AddMandatorWithAdmin("Missing " + Guid.NewGuid());
+            AddTheme(mandatorId, "Lost", "lost", null);
+            AddDocument(mandatorId, "Gone", "gone");
+            File.Delete(Path.Combine(_root, "documents", mandatorId.ToString(), "gone", "file.pdf"));
 
             string output = Run();
             Assert.Contains("ERROR Manifestfile ", output);
             Assert.Contains("Number of themes processed: 1 imported: 0, errors: 1", output);
+            Assert.Contains("ERROR Failed to find document 'Gone'", output);
+            Assert.Contains("Number of documents processed: 1 imported: 0, errors: 1", output);
 
             output = Run("-q");
             Assert.Contains("WARN  Manifestfile ", output);
             Assert.Contains("Number of themes processed: 1 imported: 0, errors: 0", output);
+            Assert.Contains("WARN  Failed to find document 'Gone'", output);
+            Assert.Contains("Number of documents processed: 1 imported: 0, errors: 0", output);
         }
 
         [Fact]

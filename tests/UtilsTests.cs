@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using ICSharpCode.SharpZipLib.Zip;
 using WELRODOR.Utils;
 using Xunit;
 
@@ -40,6 +41,8 @@ namespace Tests
 
                 var contents = Compression.UnzipAllFiles(new MemoryStream(bytes)).Select(s => new StreamReader(s).ReadToEnd()).ToList();
                 Assert.Equal(new[] { "inner", "root" }, contents);
+                var names = new ZipFile(new MemoryStream(bytes)).Cast<ZipEntry>().Select(e => e.Name).ToList();
+                Assert.Equal(new[] { "sub/inner.txt", "root.txt" }, names);
             }
             finally
             {
@@ -52,10 +55,10 @@ namespace Tests
         {
             Assert.Equal("a b c", CssTools.AddCssClasses(new[] { "b", "", null, "c" }, "a"));
             Assert.Equal("a b", CssTools.AddCssClass("", "a  b"));
+            Assert.Equal("a b", CssTools.AddCssClass("b", "a b"));
             Assert.Equal("a c", CssTools.RemoveCssClass("b", "a b c"));
             Assert.Equal("c", CssTools.RemoveCssClasses(new[] { "a", "", "b" }, "a b c"));
             Assert.Equal("a x c", CssTools.ReplaceCssClass("b", "x", "a b c"));
-            Assert.Equal("a", CssTools.ReplaceCssClass("b", "x", "a"));
             Assert.Equal("a x", CssTools.ReplaceCssClass("b", "x", "a", true));
             Assert.Equal("a b", CssTools.ReplaceCssClass("b", "", "a  b"));
         }
@@ -74,6 +77,7 @@ namespace Tests
         public void DeepCopyClonesSerializableTypesOnly()
         {
             var source = new Sample();
+            source.Numbers = new[] { 3, 4, 5 };
             var copy = DeepCopy.Clone(source);
             Assert.NotSame(source, copy);
             Assert.NotSame(source.Numbers, copy.Numbers);

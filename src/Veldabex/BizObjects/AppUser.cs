@@ -78,7 +78,7 @@ namespace Veldabex.BizObjects
         }
 
         /// <summary>
-        /// The text of a resource key in the user's language.
+        /// The text of a resource key, from the embedded Strings.resx.
         /// </summary>
         public string ResourceString(string key)
         {

@@ -34,7 +34,7 @@ namespace Veldabex.BizObjects
         public IEnumerable<ItemType> AvailableItemTypesForQualifications { get; set; }
 
         /// <summary>
-        /// The text of a resource key in the mandator's language.
+        /// The text of a resource key, from the embedded Strings.resx.
         /// </summary>
         public string ResourceString(string key)
         {

@@ -9,11 +9,12 @@ namespace WELRODOR.Utils
     public static class CommonHelper
     {
         /// <summary>
-        /// The value as an int, 0 when it is missing or not a number.
+        /// The value as an int, null when it is missing or not a number.
         /// </summary>
-        public static int GetInt(object value)
+        public static int? GetInt(object value)
         {
-            return GetInt(value, 0);
+            int result;
+            return int.TryParse(Convert.ToString(value, CultureInfo.InvariantCulture), NumberStyles.Integer, CultureInfo.InvariantCulture, out result) ? result : (int?)null;
         }
 
         /// <summary>
@@ -21,8 +22,7 @@ namespace WELRODOR.Utils
         /// </summary>
         public static int GetInt(object value, int defaultValue)
         {
-            int result;
-            return int.TryParse(Convert.ToString(value, CultureInfo.InvariantCulture), NumberStyles.Integer, CultureInfo.InvariantCulture, out result) ? result : defaultValue;
+            return GetInt(value) ?? defaultValue;
         }
 
         /// <summary>

@@ -1,4 +1,3 @@
-using System;
 using WELRODOR.Navigation;
 
 namespace Veldabex.BizObjects.Linker

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using Veldabex.Core.Enums;
 
 namespace Veldabex.BizObjects.Linker
@@ -14,7 +13,7 @@ namespace Veldabex.BizObjects.Linker
         }
 
         /// <summary>
-        /// A specification that allows the given link kinds, the first being preferred.
+        /// A specification for the first of the given link kinds.
         /// </summary>
         public LinkSpecification(params ItemLinkType[] allowedLinkTypes)
         {
