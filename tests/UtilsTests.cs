@@ -61,6 +61,9 @@ namespace Tests
             Assert.Equal("a x c", CssTools.ReplaceCssClass("b", "x", "a b c"));
             Assert.Equal("a x", CssTools.ReplaceCssClass("b", "x", "a", true));
             Assert.Equal("a b", CssTools.ReplaceCssClass("b", "", "a  b"));
+            Assert.Equal("btn-primary btn", CssTools.AddCssClass("btn", "btn-primary"));
+            Assert.Equal("btn-primary", CssTools.RemoveCssClass("btn", "btn btn-primary"));
+            Assert.Equal("x btn-primary", CssTools.ReplaceCssClass("btn", "x", "btn btn-primary"));
         }
 
         [Serializable]

@@ -18,6 +18,11 @@ namespace WELRODOR.Utils
         private static readonly Regex MultiWhitespace = new Regex("\\s{2,}", RegexOptions.Compiled);
 
         /// <summary>
+        /// Regex for one class name in a declaration.
+        /// </summary>
+        private static readonly Regex ClassName = new Regex("\\S+", RegexOptions.Compiled);
+
+        /// <summary>
         /// Adds a list of css classes to any existing class declarations.
         /// </summary>
         /// <param name="classNames">The class names to add.</param>
@@ -62,9 +67,9 @@ namespace WELRODOR.Utils
                 return NormaliseCssClassWhitespace(className);
             }
 
-            // Contains is a substring test, so adding "btn" to "btn-primary" adds nothing. For
-            // example, "a  b" plus "c" gives "a b c".
-            return !existingClassValue.Contains(className) ? NormaliseCssClassWhitespace(existingClassValue + " " + className) : NormaliseCssClassWhitespace(existingClassValue);
+            // Only a whole class name counts as present, so adding "btn" to "btn-primary" adds it.
+            // For example, "a  b" plus "c" gives "a b c".
+            return !existingClassValue.Split().Contains(className) ? NormaliseCssClassWhitespace(existingClassValue + " " + className) : NormaliseCssClassWhitespace(existingClassValue);
         }
 
         /// <summary>
@@ -81,9 +86,9 @@ namespace WELRODOR.Utils
                 return NormaliseCssClassWhitespace(existingClassValue);
             }
 
-            // Replace removes substrings as well, so removing "btn" from "btn-primary" leaves
-            // "-primary". Any gap left behind is collapsed by the whitespace normalisation.
-            return NormaliseCssClassWhitespace(existingClassValue.Replace(className, string.Empty));
+            // Only whole class names are removed, so "btn-primary" keeps its name. Any gap left
+            // behind is collapsed by the whitespace normalisation.
+            return NormaliseCssClassWhitespace(ClassName.Replace(existingClassValue, m => m.Value == className ? string.Empty : m.Value));
         }
 
         /// <summary>
@@ -120,16 +125,16 @@ namespace WELRODOR.Utils
         /// <returns>The new css class name declaration with the specified class removed and other added.</returns>
         public static string ReplaceCssClass(string oldClassName, string newClassName, string existingClassValue, bool ensureNewClassIncluded = false)
         {
-            // An empty oldClassName is not guarded against and makes string.Replace throw.
+            // An empty oldClassName matches no class.
             if (string.IsNullOrEmpty(newClassName) || string.IsNullOrEmpty(existingClassValue))
             {
                 return NormaliseCssClassWhitespace(existingClassValue);
             }
 
-            // Without ensureNewClassIncluded only existing substrings are swapped, and nothing is
-            // added when the old class is absent. With it, the old class is removed and the new
-            // one appended unless it already appears as a substring.
-            return !ensureNewClassIncluded ? NormaliseCssClassWhitespace(existingClassValue.Replace(oldClassName, newClassName)) : AddCssClass(newClassName, RemoveCssClass(oldClassName, existingClassValue));
+            // Without ensureNewClassIncluded only whole existing classes are swapped, and nothing
+            // is added when the old class is absent. With it, the old class is removed and the new
+            // one appended unless it is already there.
+            return !ensureNewClassIncluded ? NormaliseCssClassWhitespace(ClassName.Replace(existingClassValue, m => m.Value == oldClassName ? newClassName : m.Value)) : AddCssClass(newClassName, RemoveCssClass(oldClassName, existingClassValue));
         }
 
         /// <summary>
