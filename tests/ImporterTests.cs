@@ -233,7 +233,7 @@ namespace Tests
             Assert.Contains("imsmanifest.xml' can't be read", output);
             Assert.Contains("ERROR Failed to import manifest for path 'broken', user 'Admin, Ann (admin)'", output);
             Assert.Contains("Error in handling theme Orphan.", output);
-            Assert.Contains("Number of themes processed: 3 imported: 1, errors: 1", output);
+            Assert.Contains("Number of themes processed: 3 imported: 1, errors: 2", output);
             Assert.Contains("Error in handling document First. Following problem Document folder definition missing in configuration file.", output);
             Assert.Contains("Error in handling document Second.", output);
             Assert.Contains("Number of documents processed: 2 imported: 0, errors: 2", output);

@@ -151,8 +151,9 @@ namespace Veldabex.Tools.WBTImporterLibrary
                     if (!getModelResult.Successful.GetValueOrDefault())
                     {
                         // Put first so the context line leads the joined messages.
-                        getModelResult.Messages.Insert(0, string.Format(CultureInfo.CurrentCulture, "Failed to import manifest for path '{0}', user '{1}' and application path '{2}'", themePath, currentUser.Name, applicationPath));
+                        getModelResult.Messages.Insert(0, string.Format(CultureInfo.CurrentCulture, "Failed to import manifest for path '{0}', user '{1}' and application path '{2}'", themePath, currentUser?.Name, applicationPath));
                         log.ErrorFormat(getModelResult.GetAllMessages("\n"));
+                        ++errors;
                         continue;
                     }
 
