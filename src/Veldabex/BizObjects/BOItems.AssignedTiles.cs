@@ -66,7 +66,7 @@ namespace Veldabex.BizObjects
                     .Select(x =>
                     {
                         Guid id = x.id;
-                        string imageFileId = x.image_file_id != null ? BOFiles.GetFileURL(urlRoot, x.image_file_id.ToString(), true) : null;
+                        string imageUrl = x.image_file_id != null ? BOFiles.GetFileURL(urlRoot, x.image_file_id.ToString(), true) : null;
                         // A row without an item type becomes ItemType.All. The cast to
                         // LinkedObjectType below relies on both enums sharing numeric values.
                         ItemType tileItemType = x.itemType_id != null ? (ItemType)WELRODOR.Utils.CommonHelper.GetInt(x.itemType_id.ToString()) : ItemType.All;
@@ -84,7 +84,7 @@ namespace Veldabex.BizObjects
                         return new DirectAssignedTileEntry(
                             id,
                             tileItemType,
-                            imageFileId,
+                            imageUrl,
                             x.titleForLearner,
                             x.info,
                             linkGenerator.GenerateLink(),

@@ -42,7 +42,7 @@ namespace Veldabex.BizObjects
                     string imageUrl = x.image_file_id != null ? BOFiles.GetFileURL(urlRoot, x.image_file_id.ToString(), true) : null;
                     // A row with a null type gets the fixed ItemType value 100 instead of failing
                     // the cast.
-                    ItemType type = (ItemType)(x.type != null ? (int)(ItemType)CommonHelper.GetInt(x.type.ToString()) : 100);
+                    ItemType type = (ItemType)(x.type != null ? CommonHelper.GetInt(x.type.ToString()) : 100);
                     return new EducationHistoryTileEntry(id, itemId, type, version, imageUrl, x.titleForLearner.ToString(), x.description);
                 }).ToList();
             }

@@ -87,15 +87,15 @@ namespace Veldabex.BizObjects
                         // carry an id.
                         Guid id = x.id;
 
-                        // A row without an image file yields a null image folder.
-                        string imageFolder = x.image_file_id != null
+                        // A row without an image file yields a null image URL.
+                        string imageUrl = x.image_file_id != null
                             ? BOFiles.GetFileURL(urlRoot, x.image_file_id.ToString(), true)
                             : null;
 
                         // A missing type becomes ItemType.Unknown. The same numeric value is later
                         // cast to LinkedObjectType, so the link relies on the two enums sharing
                         // numbers.
-                        ItemType result = x.itemType_id != null
+                        ItemType tileItemType = x.itemType_id != null
                             ? (ItemType)CommonHelper.GetInt(x.itemType_id.ToString())
                             : ItemType.Unknown;
 
@@ -111,15 +111,15 @@ namespace Veldabex.BizObjects
                         var linker = Veldabex.BizObjects.Linker.LinkerFactory.CreateGenerator(new Veldabex.BizObjects.Linker.LinkSpecification
                         {
                             LinkedObjectId = id,
-                            LinkedObjectType = (LinkedObjectType)result,
+                            LinkedObjectType = (LinkedObjectType)tileItemType,
                             LinkType = Veldabex.BizObjects.Linker.ItemLinkType.Info
                         }, appUser.Mandator, appUser, requestUrl, urlRoot, false, null);
 
                         return new EducationTimeTileEntry(
                             resourceString,
                             id,
-                            result,
-                            imageFolder,
+                            tileItemType,
+                            imageUrl,
                             x.titleForLearner.ToString(),
                             x.description,
                             linker.GenerateLink(),

@@ -47,7 +47,7 @@ namespace Veldabex.BizObjects
     {
         string spName = "sp_GetItemMailRecipientData";
 
-        using (var connection = Veldabex.DataAccess.Database.CreateConnection())
+        using (var connection = Database.CreateConnection())
         {
             connection.Open();
 
@@ -61,7 +61,7 @@ namespace Veldabex.BizObjects
                 {
                     bookedUsersIdTable = bookedUsersIdTable.AsTableValuedParameter("dbo.typeIntList"),
 
-                }, null, Veldabex.DataAccess.Database.CommandTimeout, CommandType.StoredProcedure));
+                }, null, Database.CommandTimeout, CommandType.StoredProcedure));
             }
             catch (SqlException ex)
             {
@@ -308,7 +308,7 @@ namespace Veldabex.BizObjects
             item_id = itemId,
             module_ID = moduleId,
             offer_item_id = eduOfferId
-          }, commandTimeout: Veldabex.DataAccess.Database.CommandTimeout, commandType: CommandType.StoredProcedure).Single());
+          }, commandTimeout: Database.CommandTimeout, commandType: CommandType.StoredProcedure).Single());
         }
       }
       catch (Exception e)
@@ -347,17 +347,17 @@ namespace Veldabex.BizObjects
                     urlRoot)
                 .GenerateLink();
 
-      // Despite the name, this flag is also set by a module precondition and a module time
-      // restriction. Once it is true, every item-level reason below is skipped, so the learner
-      // sees only the module-level cause.
-      bool isBlockedByRqRc = false;
+      // Set by the module-level reasons: a requalification or recertification override, a module
+      // precondition and a module time restriction. Once it is true, every item-level reason
+      // below is skipped, so the learner sees only the module-level cause.
+      bool isBlockedByModule = false;
 
       // Only 1 (requalification), 2 (recertification) and 3 (both) add an icon. Any other value,
       // including 0, adds nothing here.
       switch (blockingReasons.isBlockedByModuleReadyForVoluntaryOverride)
       {
         case 1:                  // By ReadyForRequalification
-          isBlockedByRqRc = true;
+          isBlockedByModule = true;
 
           blockedIcons.Add(new BlockedIcon
           {
@@ -368,7 +368,7 @@ namespace Veldabex.BizObjects
           break;
 
         case 2:                 // By ReadyForRecertification
-          isBlockedByRqRc = true;
+          isBlockedByModule = true;
 
           blockedIcons.Add(new BlockedIcon
           {
@@ -379,7 +379,7 @@ namespace Veldabex.BizObjects
           break;
 
         case 3:                 // By ReadyForRequalification and ReadyForRecertification
-          isBlockedByRqRc = true;
+          isBlockedByModule = true;
 
           blockedIcons.Add(new BlockedIcon
           {
@@ -394,7 +394,7 @@ namespace Veldabex.BizObjects
       // module itself.
       if (blockingReasons.isModuleBlockedByPrecondition != null && blockingReasons.isModuleBlockedByPrecondition == 1)
       {
-        isBlockedByRqRc = true;
+        isBlockedByModule = true;
         blockedIcons.Add(new BlockedIcon
         {
           ToolTip = resourceString(blockingReasons.ItemType == ItemType.Module ? "LearnerDesktop.Content.BlockedModule.Precondition" : "LearnerDesktop.Content.BlockedItem.ModulePrecondition"),
@@ -405,7 +405,7 @@ namespace Veldabex.BizObjects
 
       if (blockingReasons.isBlockedByModuleTimeRestriction)
       {
-        isBlockedByRqRc = true;
+        isBlockedByModule = true;
         blockedIcons.Add(new BlockedIcon
         {
           ToolTip = resourceString(moduleId.HasValue
@@ -415,7 +415,7 @@ namespace Veldabex.BizObjects
         });
       }
 
-      if (!isBlockedByRqRc)
+      if (!isBlockedByModule)
       {
         if (blockingReasons.isBlockedByItemPrecondition)
         {

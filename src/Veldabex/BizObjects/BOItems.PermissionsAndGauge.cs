@@ -43,7 +43,7 @@ namespace Veldabex.BizObjects
         {
             var parameters = new List<SqlParameter>();
             parameters.Add(new SqlParameter("@itemId", itemId));
-            parameters.Add(new SqlParameter("@multiMandator", Convert.ToInt32(appUser.Mandator.TrainingsMultiMandator ? 1 : 0)));
+            parameters.Add(new SqlParameter("@multiMandator", appUser.Mandator.TrainingsMultiMandator ? 1 : 0));
             parameters.Add(new SqlParameter("@userMandatorId", appUser.Mandator.Id));
             // The parameter is left out when it has no value, so the procedure's own default
             // applies.
@@ -78,10 +78,8 @@ namespace Veldabex.BizObjects
             {
                 connection.Open();
 
-                var query = connection.Query("sp_GetRecertificationDataForGauge", dynamicParameters, commandTimeout: Database.CommandTimeout, commandType: CommandType.StoredProcedure)
+                return connection.Query("sp_GetRecertificationDataForGauge", dynamicParameters, commandTimeout: Database.CommandTimeout, commandType: CommandType.StoredProcedure)
                 .Select<dynamic, (int state, int count)>(x => (x.expirationState, x.count)).ToList();
-
-                return query;
             }
         }
     }

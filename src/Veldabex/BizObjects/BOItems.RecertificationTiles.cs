@@ -62,7 +62,7 @@ namespace Veldabex.BizObjects
                         // Rows with no item type become ItemType.Unknown and still get a tile and
                         // an info link.
                         ItemType type = x.itemType_id != null
-                            ? (ItemType)WELRODOR.Utils.CommonHelper.GetInt(x.itemType_id.ToString())
+                            ? (ItemType)CommonHelper.GetInt(x.itemType_id.ToString())
                             : ItemType.Unknown;
                         // The item type is cast to LinkedObjectType by its numeric value, so both
                         // enums must keep the same numbers for each item kind.
@@ -75,21 +75,19 @@ namespace Veldabex.BizObjects
                                     user.Mandator, user, requestUrl, urlRoot)
                                 .GenerateLink();
 
-                        DateTime? validTo = WELRODOR.Utils.CommonHelper.GetDate(x.expirationDate);
+                        DateTime? validTo = CommonHelper.GetDate(x.expirationDate);
                         // A null expiration state maps to the zero value of ExpirationStates.
                         ExpirationStates validState = x.expirationState != null
-                            ? (ExpirationStates)WELRODOR.Utils.CommonHelper.GetInt(x.expirationState)
+                            ? (ExpirationStates)CommonHelper.GetInt(x.expirationState)
                             : default(ExpirationStates);
 
                         // A Localization is built for every row. Dates are formatted with the
                         // user's short date format, not the server's.
                         var localization = new Localization(user.ResourceString);
 
-                        var item = new RecertificationItemTileEntry(typeof(RecertificationItemTileEntry), id, type, imageUrl,
+                        return new RecertificationItemTileEntry(typeof(RecertificationItemTileEntry), id, type, imageUrl,
                             x.titleForLearner.ToString(), x.description, link, validTo, validState,
                             localization.ShortDateOnlyFormat);
-
-                        return item;
 
                     })
                     .ToList();

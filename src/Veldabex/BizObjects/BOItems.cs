@@ -431,11 +431,11 @@ namespace Veldabex.BizObjects
         /// Maps a raw status code to a localized text for the given item type. resourceLookup
         /// receives the resource key and returns the text.
         /// </summary>
-        public static string GetStatusMessage(int status, ItemType ItemType, Func<string, string> resourceLookup)
+        public static string GetStatusMessage(int status, ItemType itemType, Func<string, string> resourceLookup)
         {
             // Item types and statuses without a text of their own return this empty string.
             var statusMessage = "";
-            switch (ItemType)
+            switch (itemType)
             {
                 case ItemType.Test:
                     // For tests, statuses other than 0, 2 and 3 have no text and return an empty
@@ -667,7 +667,7 @@ namespace Veldabex.BizObjects
         /// </summary>
         public static DataTable GetItemBookingRequestOrgUnits(Guid itemId, List<int> userIds)
         {
-            DataTable dtAgendaEntriesInfo;
+            DataTable dtOrgUnits;
             var dbAccess = new DbAccess();
             List<SqlParameter> parameters = new List<SqlParameter>();
             parameters.Add(new SqlParameter("@item_id", itemId));
@@ -675,13 +675,13 @@ namespace Veldabex.BizObjects
 
             try
             {
-                dtAgendaEntriesInfo = dbAccess.GetDataSetRows("sp_GetItemBookingRequestOrgUnits", parameters).Tables[0];
+                dtOrgUnits = dbAccess.GetDataSetRows("sp_GetItemBookingRequestOrgUnits", parameters).Tables[0];
 
                 // null is returned only when the first table itself is null. An empty table is
                 // returned as is.
-                if (dtAgendaEntriesInfo != null)
+                if (dtOrgUnits != null)
                 {
-                    return dtAgendaEntriesInfo;
+                    return dtOrgUnits;
                 }
             }
             finally
