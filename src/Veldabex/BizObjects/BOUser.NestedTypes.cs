@@ -285,20 +285,20 @@ namespace Veldabex.BizObjects {
             /// <param name="maxRecords"></param>
             /// <returns>User DataTable</returns>
             public static DataTable GetGdvUsers(Mandator mandator, Guid qualificationId, DateTime? modified, int maxRecords, bool onlyUsersWithScore) {
-                List<System.Data.SqlClient.SqlParameter> lstPars = new List<System.Data.SqlClient.SqlParameter>();
-                lstPars.Add(new System.Data.SqlClient.SqlParameter("@mandator_id", mandator.Id));
-                lstPars.Add(new System.Data.SqlClient.SqlParameter("@qualification_id", qualificationId));
-                lstPars.Add(new System.Data.SqlClient.SqlParameter("@onlyUsersWithScore", onlyUsersWithScore.GetHashCode()));
+                List<SqlParameter> lstPars = new List<SqlParameter>();
+                lstPars.Add(new SqlParameter("@mandator_id", mandator.Id));
+                lstPars.Add(new SqlParameter("@qualification_id", qualificationId));
+                lstPars.Add(new SqlParameter("@onlyUsersWithScore", onlyUsersWithScore ? 1 : 0));
                 if (modified.HasValue) {
-                    lstPars.Add(new System.Data.SqlClient.SqlParameter("@modified", modified.Value));
+                    lstPars.Add(new SqlParameter("@modified", modified.Value));
                 }
                 else {
-                    lstPars.Add(new System.Data.SqlClient.SqlParameter("@modified", System.DBNull.Value));
+                    lstPars.Add(new SqlParameter("@modified", DBNull.Value));
                 }
-                lstPars.Add(new System.Data.SqlClient.SqlParameter("@maxRecords", maxRecords));
+                lstPars.Add(new SqlParameter("@maxRecords", maxRecords));
                 DbAccess da = new DbAccess();
                 try {
-                    System.Data.DataSet? ds;
+                    DataSet ds;
                     da.GetDataSetRows(out ds, "sp_ExchangerDataUsersForGdV", lstPars);
                     if (ds != null && ds.Tables != null && ds.Tables.Count > 0) {
                         return ds.Tables[0];
@@ -323,20 +323,20 @@ namespace Veldabex.BizObjects {
             /// <param name="maxRecords">Anzahl der zu erhaltenden Datensätze</param>
             /// <returns>Table aller User</returns>
             public static DataTable GetUsersWithVVID(Mandator mandator, Guid qualificationId, int maxRecords) {
-                List<System.Data.SqlClient.SqlParameter> lstPars = new List<System.Data.SqlClient.SqlParameter>();
-                lstPars.Add(new System.Data.SqlClient.SqlParameter("@mandator_id", mandator.Id));
-                lstPars.Add(new System.Data.SqlClient.SqlParameter("@qualification_id", qualificationId));
-                lstPars.Add(new System.Data.SqlClient.SqlParameter("@maxRecords", maxRecords));
+                List<SqlParameter> lstPars = new List<SqlParameter>();
+                lstPars.Add(new SqlParameter("@mandator_id", mandator.Id));
+                lstPars.Add(new SqlParameter("@qualification_id", qualificationId));
+                lstPars.Add(new SqlParameter("@maxRecords", maxRecords));
 
                 DbAccess da = new DbAccess();
                 try {
-                    System.Data.DataSet? ds = null;
+                    DataSet ds = null;
                     da.GetDataSetRows(out ds, "sp_GetUsersWithRegisterNumber", lstPars);
                     if (ds != null && ds.Tables.Count > 0) {
                         return ds.Tables[0];
                     }
                     else {
-                        return null!;
+                        return null;
                     }
                 }
                 finally {
@@ -411,19 +411,19 @@ namespace Veldabex.BizObjects {
                     if (_userId > 0) {
                         DataRow dataUserGDVAttributes = GetGdvUserAttributes(_mandator_id, _userId);
                         if (dataUserGDVAttributes != null) {
-                            if (dataUserGDVAttributes["isDataTransmission"] != System.DBNull.Value)
+                            if (dataUserGDVAttributes["isDataTransmission"] != DBNull.Value)
                                 _transmitionFlag = CommonHelper.GetBool(dataUserGDVAttributes["isDataTransmission"]);
-                            if (dataUserGDVAttributes["isDataProtection"] != System.DBNull.Value)
+                            if (dataUserGDVAttributes["isDataProtection"] != DBNull.Value)
                                 _protectionFlag = CommonHelper.GetBool(dataUserGDVAttributes["isDataProtection"]);
-                            if (dataUserGDVAttributes["emailNotification"] != System.DBNull.Value)
+                            if (dataUserGDVAttributes["emailNotification"] != DBNull.Value)
                                 _mailNotification = CommonHelper.GetBool(dataUserGDVAttributes["emailNotification"]);
-                            if (dataUserGDVAttributes["isTpService"] != System.DBNull.Value)
+                            if (dataUserGDVAttributes["isTpService"] != DBNull.Value)
                                 _isTpService = CommonHelper.GetBool(dataUserGDVAttributes["isTpService"]);
-                            if (dataUserGDVAttributes["isTpBasis"] != System.DBNull.Value)
+                            if (dataUserGDVAttributes["isTpBasis"] != DBNull.Value)
                                 _isTpBasis = CommonHelper.GetBool(dataUserGDVAttributes["isTpBasis"]);
-                            if (dataUserGDVAttributes["isBDL"] != System.DBNull.Value)
+                            if (dataUserGDVAttributes["isBDL"] != DBNull.Value)
                                 _isBDL = CommonHelper.GetBool(dataUserGDVAttributes["isBDL"]);
-                            if (dataUserGDVAttributes["agentStatus"] != System.DBNull.Value) {
+                            if (dataUserGDVAttributes["agentStatus"] != DBNull.Value) {
                                 _agentStatusCodeKey = dataUserGDVAttributes["agentStatus"].ToString();
                             }
                             _hasIddInitialQualification = dataUserGDVAttributes.GetColumnValue<bool>("hasIddInitialQualification", false);
@@ -441,25 +441,25 @@ namespace Veldabex.BizObjects {
                     else {
                         da = new DbAccess();
                     }
-                    List<System.Data.SqlClient.SqlParameter> lstPars = new List<System.Data.SqlClient.SqlParameter>()
+                    List<SqlParameter> lstPars = new List<SqlParameter>()
                     {
-                        new System.Data.SqlClient.SqlParameter("@user_id",_userId),
-                        new System.Data.SqlClient.SqlParameter("@isDataTransmission",_transmitionFlag),
-                        new System.Data.SqlClient.SqlParameter("@isDataProtection",_protectionFlag),
-                        new System.Data.SqlClient.SqlParameter("@emailNotification",_mailNotification),
-                        new System.Data.SqlClient.SqlParameter("@isTpService",_isTpService),
-                        new System.Data.SqlClient.SqlParameter("@isTpBasis",_isTpBasis),
-                        new System.Data.SqlClient.SqlParameter("@isBDL",_isBDL),
-                        new System.Data.SqlClient.SqlParameter("@hasIddInitialQualification", SqlDbType.Bit) {
+                        new SqlParameter("@user_id",_userId),
+                        new SqlParameter("@isDataTransmission",_transmitionFlag),
+                        new SqlParameter("@isDataProtection",_protectionFlag),
+                        new SqlParameter("@emailNotification",_mailNotification),
+                        new SqlParameter("@isTpService",_isTpService),
+                        new SqlParameter("@isTpBasis",_isTpBasis),
+                        new SqlParameter("@isBDL",_isBDL),
+                        new SqlParameter("@hasIddInitialQualification", SqlDbType.Bit) {
                             //Null or False should be Equal, to don't save the True State every time this is handled it's fine
                             Value = _hasIddInitialQualification
                         }
                     };
                     if (currentUser != null) {
-                        lstPars.Add(new System.Data.SqlClient.SqlParameter("@modifiedBy_user_id", currentUser.UserId));
+                        lstPars.Add(new SqlParameter("@modifiedBy_user_id", currentUser.UserId));
                     }
                     if (!string.IsNullOrEmpty(_agentStatusCodeKey)) {
-                        lstPars.Add(new System.Data.SqlClient.SqlParameter("@agentStatus", _agentStatusCodeKey));
+                        lstPars.Add(new SqlParameter("@agentStatus", _agentStatusCodeKey));
                     }
                     try {
                         erg = da.Execute("sp_UpdateUserGDVAttributes", lstPars);
@@ -474,10 +474,10 @@ namespace Veldabex.BizObjects {
 
                 internal DataRow GetGdvUserAttributes(Guid mandator_id, int user_id) {
                     DataRow data = null;
-                    List<System.Data.SqlClient.SqlParameter> lstPars = new List<System.Data.SqlClient.SqlParameter>()
+                    List<SqlParameter> lstPars = new List<SqlParameter>()
                     {
-                        new System.Data.SqlClient.SqlParameter("@mandator_id",mandator_id),
-                        new System.Data.SqlClient.SqlParameter("@user_id",user_id)
+                        new SqlParameter("@mandator_id",mandator_id),
+                        new SqlParameter("@user_id",user_id)
                     };
                     DbAccess da;
                     if (Transaction != null && Connection != null) {
@@ -487,7 +487,7 @@ namespace Veldabex.BizObjects {
                         da = new DbAccess();
                     }
                     try {
-                        DataSet? ds = null;
+                        DataSet ds = null;
                         da.GetDataSetRows(out ds, "sp_GetUserGDVAttributes", lstPars);
                         if (ds != null && ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0) {
                             data = ds.Tables[0].Rows[0];

@@ -248,7 +248,7 @@ namespace Veldabex.BizObjects
                         parameters.Add("@ExecutionStatusCode", dbType: DbType.Int32, direction: ParameterDirection.Output);
                         parameters.Add("@ReturnValue", dbType: DbType.Int32, direction: ParameterDirection.ReturnValue);
 
-                        db.Execute("sp_PutUser", parameters, commandTimeout: Database.CommandTimeout, commandType: System.Data.CommandType.StoredProcedure);
+                        db.Execute("sp_PutUser", parameters, commandTimeout: Database.CommandTimeout, commandType: CommandType.StoredProcedure);
 
                         var returnValue = parameters.Get<int>("@ReturnValue");
                         statusCode = (HttpStatusCode)parameters.Get<int>("@ExecutionStatusCode");
@@ -617,12 +617,9 @@ namespace Veldabex.BizObjects
         /// </summary>
         public static int GetUserIdByName(Guid mandatorId, string fullname)
         {
-            DbAccess da = null;
-            List<SqlParameter> parameters = null;
+            DbAccess da = new DbAccess();
 
-            da = new DbAccess();
-
-            parameters = new List<SqlParameter>();
+            List<SqlParameter> parameters = new List<SqlParameter>();
 
             parameters.Add(new SqlParameter("@mandator_id", mandatorId));
             parameters.Add(new SqlParameter("@fullname", fullname));
