@@ -4,6 +4,7 @@ using System.Data;
 using System.Linq;
 using Dapper;
 using Veldabex.BizObjects.DataAccess;
+using Veldabex.BizObjects.Linker;
 using Veldabex.Core.Enums;
 using Veldabex.DataAccess;
 using Veldabex.Web.ViewModel.ListEntries;
@@ -108,11 +109,11 @@ namespace Veldabex.BizObjects
 
                         // One Info link generator is built per row, keyed by the item id and its
                         // type.
-                        var linker = Veldabex.BizObjects.Linker.LinkerFactory.CreateGenerator(new Veldabex.BizObjects.Linker.LinkSpecification
+                        var linker = LinkerFactory.CreateGenerator(new LinkSpecification
                         {
                             LinkedObjectId = id,
                             LinkedObjectType = (LinkedObjectType)tileItemType,
-                            LinkType = Veldabex.BizObjects.Linker.ItemLinkType.Info
+                            LinkType = ItemLinkType.Info
                         }, appUser.Mandator, appUser, requestUrl, urlRoot, false, null);
 
                         return new EducationTimeTileEntry(

@@ -189,7 +189,7 @@ namespace Veldabex.BizObjects
 
         });
 
-        parameters.Add("@succeeded", direction: System.Data.ParameterDirection.Output, dbType: System.Data.DbType.Boolean);
+        parameters.Add("@succeeded", direction: ParameterDirection.Output, dbType: DbType.Boolean);
 
         using (var connection = Database.CreateConnection())
         {
@@ -223,7 +223,7 @@ namespace Veldabex.BizObjects
           tableDataSource = itemIds.ToList().ConvertToDataTable("value").AsTableValuedParameter("dbo.typeGuidList"),
         });
 
-        parameters.Add("@succeeded", direction: System.Data.ParameterDirection.Output, dbType: System.Data.DbType.Boolean);
+        parameters.Add("@succeeded", direction: ParameterDirection.Output, dbType: DbType.Boolean);
 
         using (var connection = Database.CreateConnection())
         {
@@ -255,7 +255,7 @@ namespace Veldabex.BizObjects
         module_ID = moduleId,
         offer_item_id = eduOfferId
       });
-      parameters.Add("@return", direction: System.Data.ParameterDirection.ReturnValue, dbType: System.Data.DbType.Int32);
+      parameters.Add("@return", direction: ParameterDirection.ReturnValue, dbType: DbType.Int32);
       using (var connection = Database.CreateConnection())
       {
         connection.Open();
