@@ -36,8 +36,7 @@ namespace WELRODOR.Utils
             }
 
             IFormatter formatter = new BinaryFormatter();
-            Stream stream = new MemoryStream();
-            using (stream)
+            using (Stream stream = new MemoryStream())
             {
                 formatter.Serialize(stream, source);
                 // The stream is rewound so deserialization reads from the start of what was just

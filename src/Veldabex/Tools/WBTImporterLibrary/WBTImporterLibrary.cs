@@ -182,8 +182,8 @@ namespace Veldabex.Tools.WBTImporterLibrary
         /// </summary>
         private void ReimportDocuments()
         {
-            DataTable themeData = FillDocumentData();
-            if (themeData == null)
+            DataTable documentTable = FillDocumentData();
+            if (documentTable == null)
             {
                 log.Info("No documents, nothing to do");
                 return;
@@ -203,7 +203,7 @@ namespace Veldabex.Tools.WBTImporterLibrary
             // the database clock rather than the local machine.
             DateTime databaseTime = Database.GetDatabaseTime();
             
-            foreach (DataRow documentRow in themeData.Rows)
+            foreach (DataRow documentRow in documentTable.Rows)
             {
                 // Set before the try so the catch still has a title to log when reading the row
                 // fails.
@@ -269,9 +269,9 @@ namespace Veldabex.Tools.WBTImporterLibrary
                         }
                         
                         // create document version
-                        Veldabex.BizObjects.DataAccess.IDocumentData documentData = new BODocuments();
+                        IDocumentData documentData = new BODocuments();
                         DocumentVersioningCoordinator versionManager = new DocumentVersioningCoordinator(
-                            (Veldabex.BizObjects.DataAccess.IDocumentData)documentData, 
+                            documentData, 
                             new BOItems(), 
                             itemContentData, 
                             new BORecertificationExcludedTargetGroups(), 
@@ -317,7 +317,7 @@ namespace Veldabex.Tools.WBTImporterLibrary
                 }
             }
 
-            log.InfoFormat("Number of documents processed: {0} imported: {1}, errors: {2}", themeData.Rows.Count, importCount, errors);
+            log.InfoFormat("Number of documents processed: {0} imported: {1}, errors: {2}", documentTable.Rows.Count, importCount, errors);
         }
 
         /// <summary>
@@ -400,20 +400,20 @@ namespace Veldabex.Tools.WBTImporterLibrary
         {
             try
             {
-                StringBuilder themeQuery = new StringBuilder();
+                StringBuilder documentQuery = new StringBuilder();
 
                 // Same shape as the theme query. The document pass also reads id, href, folderName
                 // and weight.
-                themeQuery.Append("SELECT *, T2.name AS MandatorName ");
-                themeQuery.Append("FROM tblDocuments AS T1 ");
-                themeQuery.Append("INNER JOIN tblMandators AS T2 ON T2.ID = T1.mandator_id ");
-                themeQuery.Append("INNER JOIN tblItems AS T3 ON T3.id = T1.id ");
-                themeQuery.Append("WHERE T3.deleted is null AND T2.deleted is null ");
-                themeQuery.Append("ORDER BY T2.name, T3.title");
+                documentQuery.Append("SELECT *, T2.name AS MandatorName ");
+                documentQuery.Append("FROM tblDocuments AS T1 ");
+                documentQuery.Append("INNER JOIN tblMandators AS T2 ON T2.ID = T1.mandator_id ");
+                documentQuery.Append("INNER JOIN tblItems AS T3 ON T3.id = T1.id ");
+                documentQuery.Append("WHERE T3.deleted is null AND T2.deleted is null ");
+                documentQuery.Append("ORDER BY T2.name, T3.title");
 
                 using (DbAccess dataAccess = new DbAccess())
                 {
-                    return dataAccess.GetDataSetRows(themeQuery.ToString()).Tables[0];
+                    return dataAccess.GetDataSetRows(documentQuery.ToString()).Tables[0];
                 }
             }
             catch (Exception ex)
