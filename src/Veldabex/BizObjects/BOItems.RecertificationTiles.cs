@@ -43,8 +43,7 @@ namespace Veldabex.BizObjects
                 };
 
             var parameters = new DynamicParameters(obj);
-            string recordsParam = "@recordsInDatabase";
-            parameters.Add(recordsParam, null, DbType.Int32, ParameterDirection.Output);
+            parameters.Add("@recordsInDatabase", null, DbType.Int32, ParameterDirection.Output);
 
             using (IDbConnection db = Database.CreateConnection())
             {
